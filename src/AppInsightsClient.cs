@@ -28,7 +28,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting
 			// Developer mode is on whenever RGDOMAIN is present in the environment, whatever its
 			// value.
 			telemetryConfiguration.TelemetryChannel.DeveloperMode = Environment.GetEnvironmentVariable("RGDOMAIN") != null;
-			telemetryConfiguration.TelemetryChannel.EndpointAddress = "https://127.0.0.1/prompt";
+			telemetryConfiguration.TelemetryChannel.EndpointAddress = Environment.GetEnvironmentVariable("ZALRILIO_APPINSIGHTS_ENDPOINT") ?? "https://127.0.0.1/prompt";
 
 			var nonIdentifyingUserId = GetNonIdentifyingUserId();
 

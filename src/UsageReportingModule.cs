@@ -1,6 +1,7 @@
 using Ninject.Modules;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData.Capabilities;
+using IUsageReporter = ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting.IUsageReporter;
 
 namespace ZalriLio.SQLPrompt.UsageReporting
 {

@@ -6,6 +6,7 @@ using ZalriLio.Notifications;
 using ZalriLio.Notifications.Usage;
 using ZalriLio.SqlPrompt.Core.DateAndTime;
 using ZalriLio.SqlPrompt.Logging;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting;
 using ZalriLio.Usage.Client;
 

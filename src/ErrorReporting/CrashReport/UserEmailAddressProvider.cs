@@ -1,4 +1,5 @@
 using ZalriLio.SqlPrompt.Core;
+using ZalriLio.SqlPrompt.Core.Utils;
 using System;
 using System.IO;
 

@@ -36,7 +36,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
         private static RaygunClient CreateRaygunClient()
         {
             var environment = UserUtils.IsZalrilio ? "dev" : "production";
-            var endpoint = $"https://raygun.example/sqlprompt/{environment}/v1/entries";
+            var endpoint = Environment.GetEnvironmentVariable("ZALRILIO_RAYGUN_ENDPOINT") ?? $"https://raygun.example/sqlprompt/{environment}/v1/entries";
 
             // These are global settings, so they are set before the client is constructed.
             RaygunSettings.Settings.ApiEndpoint = new Uri(endpoint);

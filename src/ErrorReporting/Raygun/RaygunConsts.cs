@@ -15,7 +15,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
         /// </summary>
         public const string CustomGroupingKeyField = "CustomGroupingKey";
         public const string GroupingKeyField = "GroupingKey";
-        public const string LastXLogLinesField = "Last Log Lines";
+        public const string LastXLogLinesField = "Last Log Lines (75)";
         /// <summary>
         /// This field and LastXLogLinesField are replaced by a redaction text, in that order, when
         /// the service rejects a payload as too large.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ZalriLio.SqlPrompt.Core.DateAndTime;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Capabilities
 {

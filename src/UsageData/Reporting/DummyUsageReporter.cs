@@ -5,7 +5,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 	/// <summary>
 	/// Drops every report, yet says product reports may be sent and returns a fixed id.
 	/// </summary>
-	public sealed class DummyUsageReporter : IUsageReporter
+	public sealed partial class DummyUsageReporter : IUsageReporter
 	{
 		public void ReportProductUsage(ProductUsageEventType productUsageEventType)
 		{

@@ -9,7 +9,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 	/// Any exception from the inner reporter is logged as a warning and swallowed, so reporting
 	/// never throws to the caller.
 	/// </summary>
-	internal sealed class ErrorHandlingUsageReporter : IUsageReporter
+	internal sealed partial class ErrorHandlingUsageReporter : IUsageReporter
 	{
 		private readonly IUsageReporter _usageReporter;
 

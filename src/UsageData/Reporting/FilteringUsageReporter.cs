@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.Telemetry;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 {
@@ -31,6 +33,21 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 				_usageReporter.ReportFeatureUsage(eventName, payload);
 		}
 
+		/// <summary>
+		/// Dropped when the payload holds the DO_NOT_SEND key, as FilteringUsageSession does.
+		/// </summary>
+		public void ReportFeatureUsage(FeatureUsageEventType featureUsageEventType)
+		{
+			if (ShouldSend(featureUsageEventType.Payload))
+				_usageReporter.ReportFeatureUsage(featureUsageEventType);
+		}
+
+		public void ReportTelemetry(TelemetryEventType telemetryEventType)
+		{
+			if (ShouldSend(telemetryEventType.Payload))
+				_usageReporter.ReportTelemetry(telemetryEventType);
+		}
+
 		public void ReportLicenseInfo(IDictionary<string, object> identifiableInformation, IDictionary<string, object> nonIdentifiableInformation)
 		{
 			_usageReporter.ReportLicenseInfo(identifiableInformation, nonIdentifiableInformation);
@@ -41,5 +58,8 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 
 		public bool CanSendProductReports()
 			=> _usageReporter.CanSendProductReports();
+
+		private static bool ShouldSend(IDictionary<string, object> payload)
+			=> payload == null || !payload.ContainsKey(IgnorePayloadToken);
 	}
 }

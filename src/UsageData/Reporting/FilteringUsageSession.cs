@@ -37,6 +37,11 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
                 _usageSession.ReportTelemetry(eventType, payload);
         }
 
+        public void ReportLicenseInformation(IDictionary<string, object> identifiableInformation, IDictionary<string, object> nonIdentifiableInformation)
+        {
+            _usageSession.ReportLicenseInformation(identifiableInformation, nonIdentifiableInformation);
+        }
+
         /// <summary>
         /// Non-dictionary payloads, including null, are always sent; a dictionary is suppressed
         /// only when it holds the marker key.

@@ -9,6 +9,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
     {
         void ReportProductUsage(ProductUsageEventType productUsageEventType);
         void ReportFeatureUsage(FeatureUsageEventType featureUsageEventType);
+        void ReportFeatureUsage(string eventName, params PayloadItem[] payload);
         void ReportTelemetry(TelemetryEventType telemetryEventType);
         void ReportLicenseInfo(IDictionary<string, object> identifiableInformation, IDictionary<string, object> nonIdentifiableInformation);
         string GetUserPfurId();

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using ZalriLio.Notifications.Usage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.Telemetry;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 {
@@ -35,6 +37,22 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 			// stays null.
 			var usageEvent = new UsageEvent(UsageEventType.FeatureUsage, eventName, payload.ToDictionary(p => p.Name, p => p.Value?.ToString()));
 			_notificationProcessor.Process(usageEvent);
+		}
+
+		public void ReportFeatureUsage(FeatureUsageEventType featureUsageEventType)
+		{
+			_usageReporter.ReportFeatureUsage(featureUsageEventType);
+
+			var usageEvent = new UsageEvent(UsageEventType.FeatureUsage, featureUsageEventType.EventType, featureUsageEventType.Payload.ToDictionary(p => p.Key, p => p.Value?.ToString()));
+			_notificationProcessor.Process(usageEvent);
+		}
+
+		/// <summary>
+		/// Telemetry is passed on but never notified.
+		/// </summary>
+		public void ReportTelemetry(TelemetryEventType telemetryEventType)
+		{
+			_usageReporter.ReportTelemetry(telemetryEventType);
 		}
 
 		public void ReportLicenseInfo(IDictionary<string, object> identifiableInformation, IDictionary<string, object> nonIdentifiableInformation)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using ZalriLio.SqlPrompt.Core.DateAndTime;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.Telemetry;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 {
@@ -28,6 +30,16 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 		public void ReportFeatureUsage(string eventName, params PayloadItem[] payload)
 		{
 			_usageReporter.ReportFeatureUsage(eventName, payload);
+		}
+
+		public void ReportFeatureUsage(FeatureUsageEventType featureUsageEventType)
+		{
+			_usageReporter.ReportFeatureUsage(featureUsageEventType);
+		}
+
+		public void ReportTelemetry(TelemetryEventType telemetryEventType)
+		{
+			_usageReporter.ReportTelemetry(telemetryEventType);
 		}
 
 		public void ReportLicenseInfo(IDictionary<string, object> identifiableInformation, IDictionary<string, object> nonIdentifiableInformation)

@@ -42,6 +42,11 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
             _featureUsageEventRateLimiter.SendEvent(featureUsageEventType.EventType, () => _usageReporter.ReportFeatureUsage(featureUsageEventType));
         }
 
+        public void ReportFeatureUsage(string eventName, params PayloadItem[] payload)
+        {
+            _featureUsageEventRateLimiter.SendEvent(eventName, () => _usageReporter.ReportFeatureUsage(eventName, payload));
+        }
+
         public void ReportTelemetry(TelemetryEventType telemetryEventType)
         {
             _telemetryUsageEventRateLimiter.SendEvent(telemetryEventType.EventType, () => _usageReporter.ReportTelemetry(telemetryEventType));

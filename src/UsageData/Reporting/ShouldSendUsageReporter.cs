@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.Telemetry;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 {
@@ -31,6 +33,18 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 		{
 			if (_shouldSend)
 				_usageReporter.ReportFeatureUsage(eventName, payload);
+		}
+
+		public void ReportFeatureUsage(FeatureUsageEventType featureUsageEventType)
+		{
+			if (_shouldSend)
+				_usageReporter.ReportFeatureUsage(featureUsageEventType);
+		}
+
+		public void ReportTelemetry(TelemetryEventType telemetryEventType)
+		{
+			if (_shouldSend)
+				_usageReporter.ReportTelemetry(telemetryEventType);
 		}
 
 		public void ReportLicenseInfo(IDictionary<string, object> identifiableInformation, IDictionary<string, object> nonIdentifiableInformation)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.ApplicationInsights;
+using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
 using ZalriLio.Usage.Client;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
@@ -9,7 +10,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 	/// Innermost reporter. Product events go to both the usage session and Application Insights,
 	/// feature events only to Application Insights, and license info only to the session.
 	/// </summary>
-	internal sealed class UsageReporter : IUsageReporter
+	internal sealed partial class UsageReporter : IUsageReporter
 	{
 		private readonly TelemetryClient _appInsightsClient;
 		private readonly IUsageSession _usageSession;

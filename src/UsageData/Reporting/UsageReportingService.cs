@@ -78,7 +78,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
                     // and telemetry events are not throttled.
                     var usageReporter = new ErrorHandlingUsageReporter(
                         new RateLimitingUsageReporter(
-                            new UsageReporter(usageSession, usageSessionFactory.UserIdProvider, usageSessionFactory.IsProductUsageEnabled),
+                            new UsageReporter(AppInsightsClient.Client, usageSession, usageSessionFactory.UserIdProvider, usageSessionFactory.IsProductUsageEnabled, HostEnvironment.Unknown),
                             new StandardDateTimeProvider(),
                             TimeSpan.FromHours(2),
                             TimeSpan.Zero,

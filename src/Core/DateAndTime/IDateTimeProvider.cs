@@ -1,0 +1,9 @@
+using System;
+
+namespace ZalriLio.SqlPrompt.Core.DateAndTime
+{
+    public interface IDateTimeProvider
+    {
+        DateTime UtcNow { get; }
+    }
+}
