@@ -84,6 +84,8 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport
         internal void SendFullReportWithUIData()
         {
             WasReportSent = true;
+            // The report reads the stored email, so the typed one is stored before the task starts.
+            PersistEmailIfNecessary();
             Task.Factory.StartNew(() =>
             {
                 // Pressing Send counts as consent, so the usage check is skipped and the UI fields

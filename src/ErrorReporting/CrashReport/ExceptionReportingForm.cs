@@ -251,7 +251,10 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport
         /// </summary>
         private void OnCancel(object sender, EventArgs e)
         {
-            _exceptionReportingController.SendReportIfPromptCanSendProductReports();
+            // Under Mono the button's DialogResult closes the form, and OnFormClosed sends, before
+            // Click is raised.
+            if (!_exceptionReportingController.WasReportSent)
+                _exceptionReportingController.SendReportIfPromptCanSendProductReports();
             Close();
         }
 
