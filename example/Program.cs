@@ -9,7 +9,6 @@ using Ninject;
 using ZalriLio.Notifications;
 using ZalriLio.SqlPrompt.Core.DateAndTime;
 using ZalriLio.SqlPrompt.Core.IO.ApplicationData;
-using ZalriLio.SQLPrompt.UsageReporting;
 using ZalriLio.SQLPrompt.UsageReporting.ErrorReporting;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData.Capabilities;

@@ -8,7 +8,8 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 {
 	/// <summary>
 	/// Innermost reporter. Product events go to both the usage session and Application Insights,
-	/// feature events only to Application Insights, and license info only to the session.
+	/// feature events by name only to Application Insights, and license info, like the typed
+	/// feature and telemetry events of the other part, only to the session.
 	/// </summary>
 	internal sealed partial class UsageReporter : IUsageReporter
 	{
