@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ZalriLio.SqlPrompt.Core.DateAndTime;
+using ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData.Capabilities;
 using ZalriLio.SQLPrompt.UsageReporting.UsageData.FeatureUsage;
@@ -41,6 +43,14 @@ namespace ZalriLio.SQLPrompt.UsageReporting.Tests
                 throw new InvalidOperationException("inner reporter failed");
             Calls.Add(call);
         }
+    }
+
+    internal sealed class RecordingEmailAddressProvider : IUserEmailAddressProvider
+    {
+        public readonly List<string> Stored = new List<string>();
+
+        public string GetUserEmailAddress() => Stored.LastOrDefault();
+        public void SetUserEmailAddress(string emailAddress) => Stored.Add(emailAddress);
     }
 
     internal sealed class FixedClock : IDateTimeProvider

@@ -59,6 +59,21 @@ namespace ZalriLio.SQLPrompt.UsageReporting.Tests
         }
 
         [Fact]
+        public void Dialog_SendThenClose_StoresAChangedEmailOnce()
+        {
+            var message = NewName();
+            var emails = new RecordingEmailAddressProvider();
+            var controller = new ExceptionReportingController(new InvalidOperationException(message), new RecordingUsageReporter(), emails, false, true);
+            controller.UserEmail = "new@example.com";
+
+            controller.SendFullReportWithUIData();
+            controller.PersistEmailIfNecessary();
+
+            Assert.Equal("new@example.com", (string)ErrorReports(message).Single().Report["Details"]["User"]["Email"]);
+            Assert.Equal(new[] { "new@example.com" }, emails.Stored);
+        }
+
+        [Fact]
         public void Dialog_CancelOrClose_SendsAReportWithoutUiFields_OnlyWithConsent()
         {
             var cancelled = NewName();

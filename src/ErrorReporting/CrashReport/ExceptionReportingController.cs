@@ -25,7 +25,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport
         private readonly bool _doRateLimit;
         private readonly bool _shownToUser;
 
-        private readonly string _originalEmailValue;
+        private string _originalEmailValue;
         private string _userEmail;
         private string _errorDetails;
 
@@ -47,8 +47,8 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport
             _doRateLimit = doRateLimit;
             _shownToUser = shownToUser;
 
-            // The starting value is kept so that PersistEmailIfNecessary writes only when the user
-            // has changed it.
+            // The starting value, and then the value last stored, is kept so that
+            // PersistEmailIfNecessary writes only when the user has changed it.
             _originalEmailValue = userEmailAddressProvider?.GetUserEmailAddress();
             UserEmail = _originalEmailValue;
             // Pre-fills the read-only details box, so causeCrash must be non-null.
@@ -113,6 +113,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport
             if (_originalEmailValue != UserEmail)
             {
                 _userEmailAddressProvider.SetUserEmailAddress(UserEmail);
+                _originalEmailValue = UserEmail;
             }
         }
 
