@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.ApplicationInsights.Extensibility.Implementation;
@@ -15,9 +16,9 @@ namespace ZalriLio.SQLPrompt.UsageReporting
 	/// </summary>
 	internal static class AppInsightsClient
 	{
-		private static TelemetryClient _client;
+		private static readonly Lazy<TelemetryClient> _client = new Lazy<TelemetryClient>(GetClient, LazyThreadSafetyMode.PublicationOnly);
 		
-		public static TelemetryClient Client => _client ?? (_client = GetClient());
+		public static TelemetryClient Client => _client.Value;
 
 		private static TelemetryClient GetClient()
 		{
@@ -40,7 +41,8 @@ namespace ZalriLio.SQLPrompt.UsageReporting
 				}
 			};
 
-			// A new session id is made each time the client is built, which is once per process.
+			// A new session id is made each time the client is built; only the first client built is
+			// kept, so the process has one.
 			telemetryClient.Context.Session.Id = Guid.NewGuid().ToString();
 			telemetryClient.Context.Component.Version = ProductInfo.ProductVersionString;
 

@@ -113,11 +113,13 @@ namespace ZalriLio.SQLPrompt.UsageReporting.Tests
         public void ReportUsages_SendsNotUsed_OnlyWhenOnboardingIsOverThreeDaysOld_AndNothingElseWasUsed()
         {
             var reporter = new RecordingUsageReporter();
-            var persister = new CapabilityUsagePersister(new InMemoryCapabilityUsageStore(), new FixedClock { UtcNow = DateTime.UtcNow.AddDays(-4) });
+            var clock = new FixedClock { UtcNow = DateTime.UtcNow };
+            var persister = new CapabilityUsagePersister(new InMemoryCapabilityUsageStore(), clock);
             persister.ReportUsages(reporter);
             Assert.Empty(reporter.Calls);
 
             persister.RecordUsage(Capability.Onboarding);
+            clock.UtcNow = clock.UtcNow.AddDays(4);
             persister.ReportUsages(reporter);
             Assert.Equal(new[] { "feature:product.capability.usages", "feature:product.notused" }, reporter.Calls);
 
@@ -127,8 +129,10 @@ namespace ZalriLio.SQLPrompt.UsageReporting.Tests
             Assert.Equal(new[] { "feature:product.capability.usages" }, reporter.Calls);
 
             reporter.Calls.Clear();
-            var recent = new CapabilityUsagePersister(new InMemoryCapabilityUsageStore(), new FixedClock { UtcNow = DateTime.UtcNow.AddDays(-2) });
+            var recentClock = new FixedClock { UtcNow = DateTime.UtcNow };
+            var recent = new CapabilityUsagePersister(new InMemoryCapabilityUsageStore(), recentClock);
             recent.RecordUsage(Capability.Onboarding);
+            recentClock.UtcNow = recentClock.UtcNow.AddDays(2);
             recent.ReportUsages(reporter);
             Assert.Equal(new[] { "feature:product.capability.usages" }, reporter.Calls);
         }

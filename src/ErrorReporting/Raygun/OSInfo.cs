@@ -28,11 +28,12 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
             string servicePackVersionStr = null;
 
             // Get using WMI (for Vista, 2008 and higher).
-            var searcher = new ManagementObjectSearcher("SELECT * FROM  Win32_OperatingSystem");
+            using var searcher = new ManagementObjectSearcher("SELECT * FROM  Win32_OperatingSystem");
             try
             {
                 // If several OS objects are returned, later ones overwrite earlier values.
-                foreach (ManagementBaseObject os in searcher.Get())
+                using var operatingSystems = searcher.Get();
+                foreach (ManagementBaseObject os in operatingSystems)
                 {
                     // Variables.
                     int servicePackMajorVersion = -1;

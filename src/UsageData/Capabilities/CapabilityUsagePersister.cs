@@ -55,7 +55,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Capabilities
 			// With no Onboarding entry the difference is null and the comparison false, so
 			// "product.notused" is not sent. For example, onboarding on the 1st checked on the 5th
 			// gives 4 days, which exceeds 3.
-			var timeSinceTheyCompletedOnboarding = DateTime.UtcNow - dateOfOnboardingCompleted;
+			var timeSinceTheyCompletedOnboarding = _dateTimeProvider.UtcNow - dateOfOnboardingCompleted;
 			if (timeSinceTheyCompletedOnboarding > TimeSpan.FromDays(3) && !CapabilitiesHaveBeenUsed)
 				usageReporter.ReportFeatureUsage("product.notused");
 		}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Text;
 
 namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
@@ -54,6 +55,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData.Reporting
 				foreach (var payloadItem in payload)
 					outputStringBuilder.AppendLine($"{preamble}:    {payloadItem.Name} = {payloadItem.Value}");
 			}
+			Debug.Write(outputStringBuilder.ToString());
 		}
 	}
 }
