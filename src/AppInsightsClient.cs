@@ -41,7 +41,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting
 				}
 			};
 
-			// A new session id is made each time the client is built; only the first client built is
+			// A new session id is made each time the client is built; only one client built is
 			// kept, so the process has one.
 			telemetryClient.Context.Session.Id = Guid.NewGuid().ToString();
 			telemetryClient.Context.Component.Version = ProductInfo.ProductVersionString;
