@@ -81,7 +81,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
         private static string GetScriptCharacterCount(IScriptProvider scriptProvider)
         {
             // EndIndex counts characters, so its size estimate assumes one byte per character.
-            return scriptProvider != null ? $"{scriptProvider.EndIndex} characters (~ {FileUtils.FormatFileSize((long)scriptProvider.EndIndex, 2)} with ASCII encoding)" : NotAvailable;
+            return scriptProvider != null ? $"{scriptProvider.EndIndex} characters (~ {FileUtils.FormatFileSize(scriptProvider.EndIndex, RaygunConsts.SizeFloatingPrecision)} with ASCII encoding)" : NotAvailable;
         }
 
         private static string GetScriptSize(IScriptProvider scriptProvider)
@@ -94,7 +94,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
             try
             {
                 var scriptText = scriptProvider.GetAllText();
-                return $"{FileUtils.FormatFileSize((long)Encoding.UTF8.GetByteCount(scriptText), 2)} (approximate)";
+                return $"{FileUtils.FormatFileSize(Encoding.UTF8.GetByteCount(scriptText), RaygunConsts.SizeFloatingPrecision)} (approximate)";
             }
             catch
             {

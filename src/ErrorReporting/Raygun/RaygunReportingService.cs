@@ -157,7 +157,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
         {
             try
             {
-                eventArgs.CustomGroupingKey = RaygunGroupingKeyProvider.CreateGroupingKey(eventArgs.Exception, 99);
+                eventArgs.CustomGroupingKey = RaygunGroupingKeyProvider.CreateGroupingKey(eventArgs.Exception, RaygunGroupingKeyProvider.DefaultCharacterLimit);
 
                 CreateGroupingKeyCustomTag(eventArgs.Message.Details, eventArgs.CustomGroupingKey);
             }
