@@ -75,8 +75,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting
             {
                 s_Logger.Error("Report error dialog UI shown", exception);
                 // Shown reports include the user's email address and are never rate limited.
-                CrashReport.ExceptionReportingForm exceptionReportingForm = new CrashReport.ExceptionReportingForm(CreateExceptionReporterController(exception, false, true, true));
-                exceptionReportingForm.ShowDialog();
+                new ExceptionReportingForm(CreateExceptionReporterController(exception, false, true, true)).ShowDialog();
             }
         }
 

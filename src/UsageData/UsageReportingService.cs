@@ -78,11 +78,10 @@ namespace ZalriLio.SQLPrompt.UsageReporting.UsageData
 					var usageSessionFactory = CreateUsageSessionFactory();
 					_usageSession = usageSessionFactory.StartUsageSession();
 					
-					var disposableUsageSession = _usageSession;
 					// Wrapping order, innermost first: opt-out, two-hour product-event limit,
 					// DO_NOT_SEND filter, notification routing, error handling. Routing sits
 					// outside the first three, so events they drop still reach notifications.
-					IUsageReporter usageReporter = new UsageReporter(AppInsightsClient.Client, disposableUsageSession,
+					IUsageReporter usageReporter = new UsageReporter(AppInsightsClient.Client, _usageSession,
 						usageSessionFactory.UserIdProvider, usageSessionFactory.IsProductUsageEnabled, _hostEnvironment);
 					usageReporter = new ShouldSendUsageReporter(usageReporter);
 					usageReporter = new ProductUsageRateLimitingUsageReporter(usageReporter, new StandardDateTimeProvider(), TimeSpan.FromHours(2));

@@ -180,13 +180,11 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
             }
 
             return new Version(major, minor, build, revision);
-            }
+        }
 
         private static string GetArchitectureLegacy()
         {
-            string environmentVariableArchitecture = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-
-            return environmentVariableArchitecture;
+            return Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
         }
 
         private static string GetServicePackLegacy()

@@ -111,12 +111,12 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.Raygun
             Type exceptionType = exception.GetType();
 
             // If custom information has been registered for this exception type, use it...
-            if (s_CustomExceptionInformationHandlerMap.ContainsKey(exception.GetType()))
+            if (s_CustomExceptionInformationHandlerMap.ContainsKey(exceptionType))
             {
                 return s_CustomExceptionInformationHandlerMap[exceptionType].Invoke(exception);
             }
 
-            string name = exception.GetType().Name;
+            string name = exceptionType.Name;
 
             // ... otherwise, we have our defaults: the exception error code for SQL exceptions and just the type name for everything else.
             if (exception is SqlException)
