@@ -58,7 +58,7 @@ namespace ZalriLio.SQLPrompt.UsageReporting
 		private static string GetNonIdentifyingUserId()
 		{
 			// This logger discards all output, because only the user id is needed here.
-			var logger = new DefaultUsageLogger(_ => { }, (_, ___) => { });
+			var logger = new DefaultUsageLogger(_ => { }, (_, __) => { });
 			var usageSessionFactory = new UsageSessionFactory("sql-prompt", ProductInfo.ProductVersion, logger);
 			return usageSessionFactory.UserIdProvider.NonIdentifyingUserId;
 		}

@@ -13,14 +13,14 @@ namespace ZalriLio.SQLPrompt.UsageReporting.ErrorReporting.CrashReport
         /// </summary>
         public string GetUserEmailAddress()
         {
-            var getEmailFromFilePath = GetFilePathForEmailAddressFile();
+            var emailAddressFilePath = GetFilePathForEmailAddressFile();
 
-            if (!File.Exists(getEmailFromFilePath))
+            if (!File.Exists(emailAddressFilePath))
                 return null;
 
             try
             {
-                using (var file = new StreamReader(getEmailFromFilePath))
+                using (var file = new StreamReader(emailAddressFilePath))
                     return file.ReadToEnd().Trim();
             }
             catch
