@@ -14,7 +14,7 @@ using static ZalriLio.SQLPrompt.UsageReporting.Tests.TestEnvironment;
 namespace ZalriLio.SQLPrompt.UsageReporting.Tests
 {
     /// <summary>
-    /// Jobs 1-3: the crash dialog, silent reports and what a report carries, from ErrorReporter
+    /// The crash dialog, silent reports and what a report carries, from ErrorReporter
     /// to the stand-in server.
     /// </summary>
     public sealed class ErrorReportingTests

@@ -21,7 +21,7 @@ using UsageDataService = ZalriLio.SQLPrompt.UsageReporting.UsageData.UsageReport
 namespace ZalriLio.SQLPrompt.UsageReporting.Tests
 {
     /// <summary>
-    /// Jobs 4-6: both reporter chains, from their services to the session file and the stand-in,
+    /// Both reporter chains, from their services to the session file and the stand-in,
     /// and capability usage through the Ninject module; then the reporters' own rules.
     /// </summary>
     public sealed class UsageReportingTests
